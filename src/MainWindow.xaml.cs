@@ -51,6 +51,8 @@ namespace WinDebloat {
 
 			OpenDataFolderCommand = new FunctionCommand(delegate { OnOpenDataFolder(); });
 			OnToggleLogCommand = new FunctionCommand(delegate { OnToggleLog(); });
+
+			DataContext = this;
 		}
 
 		#region Window event handlers
@@ -73,6 +75,11 @@ namespace WinDebloat {
 		}
 
 		private void OnToggleLog() {
+			// Logging is on while the change is logged, whichever way it goes.
+			bool bEnabled = !Log.Enabled;
+			Log.Enabled = true;
+			Log.d(TAG, "OnToggleLog() Log.Enabled=" + bEnabled);
+			Log.Enabled = bEnabled;
 		}
 
 		private void ButtonSelectAll_Click(object sender, RoutedEventArgs e) {

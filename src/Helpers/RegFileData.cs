@@ -771,26 +771,19 @@ namespace WinDebloat.Helpers
                 return null;
             }
             byte[] result = null;
-            // Requires at least one comma, so a single-byte form such as hex:01 yields null. Each
+            // Items are separated by commas, and a single item such as hex:01 gives one byte. Each
             // item is parsed as hex, and a non-hex item throws out to LoadFile.
-            if (sValue.IndexOf(",") >= 0)
+            List<string> nums = sValue.ToList(",");
+            int i = 0;
+            result = new byte[nums.Count];
+            foreach (var num in nums)
             {
-                List<string> nums = sValue.ToList(",");
-                int i = 0;
-                result = new byte[nums.Count];
-                foreach (var num in nums)
+                if (num.Equals("\\00"))
                 {
-                    if (num.Equals("\\00"))
-                    {
-                        result[i++] = 0;
-                    } else {
-                        result[i++] = Convert.ToByte(num, 16);
-                    }
+                    result[i++] = 0;
+                } else {
+                    result[i++] = Convert.ToByte(num, 16);
                 }
-            } 
-            else
-            {
-                Log.e(TAG, "RegistryStringValueToBinary() Unexpected value form: " + sValue);
             }
             return result;
         }

@@ -31,8 +31,13 @@ namespace WinDebloat.Helpers
 
         public static uint WM_SETTINGCHANGE = 0x001A;
 
+        /// <summary>
+        /// Tells every top-level window that settings changed, so running programs pick them up.
+        /// </summary>
         public static void RefreshSettings()
         {
+            Log.d(TAG, "RefreshSettings()");
+            SendNotifyMessage(HWND_BROADCAST, WM_SETTINGCHANGE, IntPtr.Zero, null);
         }
     }
 }

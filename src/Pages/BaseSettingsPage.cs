@@ -354,8 +354,9 @@ namespace WinDebloat.Pages {
 				}
 
 				Log.d(TAG, "DoItAll() " + listChanged.Count + " changed options");
-				if(listChanged.Count > 0)
-					Apply(listChanged);
+				// The page lists its own options, so it reloads them once they were applied here.
+				if(listChanged.Count > 0 && Apply(listChanged))
+					RefreshDebloatOptions();
 			} else {
 				Log.d(TAG, "DoItAll() Prompt canceled");
 			}

@@ -47,6 +47,7 @@ namespace WinDebloat.Tests
                 "\"Qw\"=hex(b):01,00,00,00,00,00,00,00\r\n" +
                 "\"Bin\"=hex:01,02,\\\r\n" +
                 "  03\r\n" +
+                "\"One\"=hex:01\r\n" +
                 "\"Multi\"=hex(7):41,00,00,00,42,00,00,00,00,00\r\n" +
                 "\"Exp\"=hex(2):41,00,42,00,00,00\r\n" +
                 "\"Gone\"=-\r\n\r\n" +
@@ -57,9 +58,9 @@ namespace WinDebloat.Tests
             RegFileData.RegEntry oEntry = oData.Entries[0];
             Assert.Equal(RegistryHive.CurrentUser, oEntry.Root);
             Assert.Equal(KEY, oEntry.Address);
-            Assert.Equal(8, oEntry.Values.Count);
+            Assert.Equal(9, oEntry.Values.Count);
             Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])oEntry.Values[4].Value);
-            Assert.True(oEntry.Values[7].Delete);
+            Assert.True(oEntry.Values[8].Delete);
             Assert.True(oData.Entries[1].Delete);
             Assert.Equal(KEY + "\\Sub", oData.Entries[1].Address);
             Assert.False(oData.IsEnabled);
@@ -74,6 +75,7 @@ namespace WinDebloat.Tests
                 Assert.Equal(31, oKey.GetValue("Dw"));
                 Assert.Equal(1L, oKey.GetValue("Qw"));
                 Assert.Equal(new byte[] { 1, 2, 3 }, oKey.GetValue("Bin"));
+                Assert.Equal(new byte[] { 1 }, oKey.GetValue("One"));
                 Assert.Equal(new[] { "A", "B" }, oKey.GetValue("Multi"));
                 Assert.Equal("AB", oKey.GetValue("Exp"));
                 Assert.Null(oKey.GetValue("Gone"));
