@@ -565,6 +565,8 @@ namespace WinDebloat.Helpers
                             oStartup.RegistryKeyStartupApprove = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
                             oStartup.HiveStartupApprove = RegistryHive.CurrentUser;
                         }
+                        // The Enabled setter writes only through a view flag.
+                        oStartup.IsStartupApprove64Bit = true;
                     }
                 }
 
