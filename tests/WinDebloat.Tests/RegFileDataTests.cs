@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using System.Collections.Generic;
 using System.IO;
 using WinDebloat.Helpers;
 using Xunit;
