@@ -639,8 +639,8 @@ namespace WinDebloat
                             if (!String.IsNullOrWhiteSpace(sRegFile) || !String.IsNullOrWhiteSpace(sRegUndoFile))
                             {
                                 // Compare reg files
-                                if (Path.GetFileName(Option.RegFile).Equals(sRegFile, StringComparison.InvariantCultureIgnoreCase) &&
-                                     Path.GetFileName(Option.RegUndoFile).Equals(sRegUndoFile, StringComparison.InvariantCultureIgnoreCase))
+                                if (String.Equals(Path.GetFileName(Option.RegFile), sRegFile, StringComparison.InvariantCultureIgnoreCase) &&
+                                     String.Equals(Path.GetFileName(Option.RegUndoFile), sRegUndoFile, StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     bFoundOption = true;
                                 }

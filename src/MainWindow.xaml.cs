@@ -64,6 +64,9 @@ namespace WinDebloat {
 		protected override void OnLoaded() {
 			Log.d(TAG, "OnLoaded()");
 			FrameItems.Navigate(SettingsItemsPage.NAVIGATE_URI);
+			FrameVisual.Navigate(SettingsVisualPage.NAVIGATE_URI);
+			FrameBloat.Navigate(SettingsBloatPage.NAVIGATE_URI);
+			FrameAds.Navigate(SettingsAdsPage.NAVIGATE_URI);
 			FrameStartup.Navigate(SettingsStartupPage.NAVIGATE_URI);
 		}
 
