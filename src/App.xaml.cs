@@ -39,6 +39,8 @@ namespace WinDebloat
 
         // App Mutex
         Mutex AppMutex;
+        // False when this instance runs on, or quits, without owning AppMutex
+        bool AppMutexOwned = true;
         string _AppInstanceID = null;
 
         bool IgnoreMutexFailure = false;
@@ -467,12 +469,16 @@ namespace WinDebloat
                 {
                     System.Threading.Thread.Sleep(100);
 
+                    // This process's own handle keeps the named mutex alive, so it is closed
+                    // before the next try.
+                    AppMutex.Dispose();
                     AppMutex = new Mutex(true, AppInstanceID, out bNewInstance);
                     if (bNewInstance)
                     {
                         break;
                     }
                 }
+                AppMutexOwned = bNewInstance;
 
                 if (!bNewInstance)
                 {
@@ -915,9 +921,12 @@ namespace WinDebloat
             {
                 // The listener is stopped before the mutex is released, because the next instance
                 // creates its own listener on the same pipe name once it owns the mutex.
-                // ReleaseMutex has to run on the thread that acquired the mutex. AppMutex is null
-                // when startup quit before Initialize.
-                AppMutex.ReleaseMutex();
+                // ReleaseMutex has to run on the thread that acquired the mutex, and only an owned
+                // mutex is released. AppMutex is null when startup quit before Initialize.
+                if (AppMutexOwned)
+                {
+                    AppMutex.ReleaseMutex();
+                }
                 AppMutex.Dispose();
                 AppMutex = null;
                 Log.d(TAG, "Released mutex (" + AppInstanceID + ")");

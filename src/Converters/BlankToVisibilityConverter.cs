@@ -11,7 +11,7 @@ namespace WinDebloat.Converters
     /// Shows an element only when its bound value counts as non-blank; the multi-value overload
     /// shows it if any value is non-blank.
     /// </summary>
-    public class BlankToVisibilityConverter : IValueConverter
+    public class BlankToVisibilityConverter : IValueConverter, IMultiValueConverter
     {
         /// <summary>
         /// The values are bit-like but are compared with ==, never masked, so 0x03 applies neither

@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.IO;
 using WinDebloat.Extensions;
 
@@ -138,6 +139,14 @@ namespace WinDebloat.Helpers
                     else
                     {
                         RegistryHelper.DeleteKey(Root, Address);
+                    }
+                }
+                else if (Values.Count == 0)
+                {
+                    // A key with no values is created empty, in the view that IsEnabled checks.
+                    using (RegistryKey baseKey = RegistryKey.OpenBaseKey(Root, bIs64 ? RegistryView.Registry64 : RegistryView.Registry32))
+                    {
+                        baseKey.CreateSubKey(Address)?.Dispose();
                     }
                 }
                 else
@@ -678,7 +687,8 @@ namespace WinDebloat.Helpers
                                             {
                                                 if (((i + 1) < sTemp.Length) && (sTemp[i + 1] == '='))
                                                 {
-                                                    sName = sTemp.Substring(1, i - 1);
+                                                    // Escapes are decoded as in a string value.
+                                                    sName = Regex.Replace(sTemp.Substring(1, i - 1), @"\\([\\""])", "$1");
                                                     sValue = sTemp.Substring(i + 2);
                                                 }
                                             }
@@ -723,10 +733,10 @@ namespace WinDebloat.Helpers
                                             }
                                             else if (sValue.StartsWith("\""))
                                             {
-                                                // Only the first and last characters are removed;
-                                                // backslash escapes inside the quotes are kept as
-                                                // they appear in the file.
-                                                value.Value = sValue.Substring(1, sValue.Length - 2);
+                                                // The first and last characters are removed, and
+                                                // the escapes \\ and \" inside the quotes become \
+                                                // and ".
+                                                value.Value = Regex.Replace(sValue.Substring(1, sValue.Length - 2), @"\\([\\""])", "$1");
                                                 value.ValueType = ValueType.String;
                                             }
                                             // current is null when a value line comes before the

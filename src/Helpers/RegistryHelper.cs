@@ -502,27 +502,27 @@ namespace WinDebloat.Helpers
 
         static public  void SetStrings(RegistryHive hive, string sKeyName, string sValueName, List<string> listValues)
         {
-            // A null or empty list is passed on as null, not as an empty array.
-            SetValue(hive, sKeyName, sValueName, (listValues != null && listValues.Count > 0 ? listValues.ToArray() : null));
+            // An empty list is written as an empty multi-string; a null list is passed on as null.
+            SetValue(hive, sKeyName, sValueName, (listValues != null ? listValues.ToArray() : null));
         }
 
         static  public void SetStrings64(RegistryHive hive, string sKeyName, string sValueName, List<string> listValues)
         {
-            SetValue64(hive, sKeyName, sValueName, (listValues != null && listValues.Count > 0 ? listValues.ToArray() : null));
+            SetValue64(hive, sKeyName, sValueName, (listValues != null ? listValues.ToArray() : null));
         }
 
         static  public void SetStrings(RegistryHive hive, string sKeyName, string sValueName, string[] arrayValues)
         {
-            // A null or empty array is passed on as null, not as an empty array.
-            SetValue(hive, sKeyName, sValueName, (arrayValues != null && arrayValues.Length > 0 ? arrayValues : null));
+            // An empty array is written as an empty multi-string.
+            SetValue(hive, sKeyName, sValueName, arrayValues);
         }
 
         /// <summary>
-        /// Goes through the DWORD branch of SetValue, so the value is stored as a 32-bit type.
+        /// Stored as REG_DWORD when the value fits in 32 bits, and as REG_QWORD when it does not.
         /// </summary>
         static  public void SetLong(RegistryHive hive, string sKeyName, string sValueName, long lValue)
         {
-            SetValue(hive, sKeyName, sValueName, lValue);
+            SetValue(hive, sKeyName, sValueName, lValue, (lValue >= int.MinValue && lValue <= int.MaxValue) ? RegistryValueKind.DWord : RegistryValueKind.QWord);
         }
 
         /// <summary>
@@ -575,8 +575,9 @@ namespace WinDebloat.Helpers
                         string keysub = (sKeyName.Substring(index + 1));
 
                         // Children are deleted before the key itself, deepest first, because
-                        // DeleteSubKey throws when the key still has subkeys.
-                        List<string> subks = GetSubKeys(hive, sKeyName);
+                        // DeleteSubKey throws when the key still has subkeys. They are listed in
+                        // the default view, the one this delete works in.
+                        List<string> subks = Environment.Is64BitProcess ? GetSubKeys64(hive, sKeyName) : GetSubKeys32(hive, sKeyName);
                         if (subks != null && subks.Count > 0)
                         {
                             foreach (string ksub in subks)
@@ -826,9 +827,10 @@ namespace WinDebloat.Helpers
         {
             List<string> keyNames = null;
 
-            // GetSubKeys32 returns an empty list, never null, including when it fails.
+            // GetSubKeys32 never returns null, so an empty list, which a key found only in the
+            // 64-bit view gives, falls back to the 64-bit view.
             keyNames = GetSubKeys32(hive, sKeyName);
-            if (keyNames == null)
+            if (keyNames == null || keyNames.Count == 0)
             {
                 keyNames = GetSubKeys64(hive, sKeyName);
             }
@@ -837,8 +839,8 @@ namespace WinDebloat.Helpers
         }
 
         /// <summary>
-        /// Lists the direct child key names in the 32-bit view. Errors are logged, and an empty
-        /// list comes back instead of an exception.
+        /// Lists the direct child key names in the 32-bit view. A missing key gives an empty list;
+        /// errors are logged, and an empty list comes back instead of an exception.
         /// </summary>
         public  static List<string> GetSubKeys32(RegistryHive hive, string sKeyName)
         {
@@ -849,7 +851,8 @@ namespace WinDebloat.Helpers
                 {
                     using (RegistryKey subKey = baseKey.OpenSubKey(sKeyName, false))
                     {
-                        string[] keys = subKey.GetSubKeyNames();
+                        // A missing key gives an empty list.
+                        string[] keys = subKey?.GetSubKeyNames();
                         if (keys != null && keys.Length > 0)
                         {
                             keyNames.AddRange(keys);

@@ -209,6 +209,9 @@ namespace WinDebloat.Helpers
             try
             {
                 Canceling = false;
+                // Fresh token sources, as those of an earlier Cancel stay cancelled.
+                InputCancellationToken = new CancellationTokenSource();
+                OutputCancellationToken = new CancellationTokenSource();
                 PipeNameInput = sPipeNameInput;
                 PipeNameOutput = sPipeNameOutput;
                 ps = new PipeSecurity();

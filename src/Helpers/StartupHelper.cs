@@ -400,9 +400,8 @@ namespace WinDebloat.Helpers
                         sPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup);
                     }
 
-                    // Directory.GetFiles throws if a startup folder is missing, and nothing here
-                    // catches it.
-                    string[] oFiles = Directory.GetFiles(sPath);
+                    // A startup folder that is missing, or whose path is empty, is skipped.
+                    string[] oFiles = Directory.Exists(sPath) ? Directory.GetFiles(sPath) : null;
 
                     if (oFiles != null && oFiles.Length > 0)
                     {
@@ -575,8 +574,9 @@ namespace WinDebloat.Helpers
         }
 
         /// <summary>
-        /// Takes the text between the first pair of quotes, or everything up to and including the
-        /// first ".exe"; otherwise the whole command. For "C:\A\b.exe" /min it returns C:\A\b.exe.
+        /// Takes the text between the first pair of quotes (or after an unclosed one), or everything
+        /// up to and including the first ".exe"; otherwise the whole command. For "C:\A\b.exe" /min
+        /// it returns C:\A\b.exe.
         /// </summary>
         private static string GetExeFromCommand(string sCommand)
         {
@@ -592,8 +592,11 @@ namespace WinDebloat.Helpers
             {
                 int iIndex2 = sCommand.IndexOf("\"", iIndex + 1);
 
-                // An opening quote with no closing one leaves iIndex2 at -1, and Substring then
-                // throws.
+                // An opening quote with no closing one runs to the end of the command.
+                if (iIndex2 < 0)
+                {
+                    iIndex2 = sCommand.Length;
+                }
                 sExeName = sCommand.Substring(iIndex + 1, iIndex2 - iIndex - 1);
             }
             else

@@ -82,10 +82,7 @@ namespace WinDebloat.Options
                     }
                     else
                     {
-                        if (o.Name == null)
-                        {
-                            bRet = true;
-                        }
+                        bRet = (o.Name == null);
                     }
                 }
             }

@@ -20,6 +20,9 @@ namespace WinDebloat.Pages {
 
 		public List<DebloatOption> DebloatOptions { get; set; }
 
+		// The options handed to the elevated process
+		private List<DebloatOption> lstOptionsSentToAdmin;
+
 		private bool _IsChangePending = false;
 		public FunctionCommand<DebloatOption> SettingsItemClickCommand { get; private set; }
 		public FunctionCommand<DebloatOption> SettingsItemInfoCommand { get; private set; }
@@ -296,6 +299,7 @@ namespace WinDebloat.Pages {
 				var startInfo = new System.Diagnostics.ProcessStartInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName, "-process=\"" + sTempFile + "\"");
 				startInfo.Verb = "runas";
 
+				lstOptionsSentToAdmin = listOptions;
 				var process = System.Diagnostics.Process.Start(startInfo);
 
 				//have to hook up to ExitProcess since this doesn't seem to be the right way
@@ -308,13 +312,16 @@ namespace WinDebloat.Pages {
 		}
 
 		/// <summary>
-		/// Runs when the elevated process exits. It marks every option on this page as applied,
-		/// whatever the exit code.
+		/// Runs when the elevated process exits. When it exited with 0, it marks the options it was
+		/// handed as applied; other options keep their pending changes.
 		/// </summary>
 		private void Process_Exited(object sender, EventArgs e) {
 			Log.d(TAG, "Process_Exited()");
 
-			foreach(DebloatOption option in DebloatOptions)
+			if(((System.Diagnostics.Process)sender).ExitCode != 0)
+				return;
+
+			foreach(DebloatOption option in lstOptionsSentToAdmin)
 				option.ResetChanged();
 
 			//this call is important to update the overall status after the changes have been confirmed

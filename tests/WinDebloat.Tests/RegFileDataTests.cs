@@ -49,6 +49,8 @@ namespace WinDebloat.Tests
                 "\"One\"=hex:01\r\n" +
                 "\"Multi\"=hex(7):41,00,00,00,42,00,00,00,00,00\r\n" +
                 "\"Exp\"=hex(2):41,00,42,00,00,00\r\n" +
+                "\"C:\\\\Tools\\\\app.exe\"=\"\\\"C:\\\\Tools\\\\app.exe\\\" /min\"\r\n" +
+                "\"NoStrings\"=hex(7):00,00\r\n" +
                 "\"Gone\"=-\r\n\r\n" +
                 "[-HKEY_CURRENT_USER\\" + KEY + "\\Sub]\r\n");
 
@@ -57,9 +59,9 @@ namespace WinDebloat.Tests
             RegFileData.RegEntry oEntry = oData.Entries[0];
             Assert.Equal(RegistryHive.CurrentUser, oEntry.Root);
             Assert.Equal(KEY, oEntry.Address);
-            Assert.Equal(9, oEntry.Values.Count);
+            Assert.Equal(11, oEntry.Values.Count);
             Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])oEntry.Values[4].Value);
-            Assert.True(oEntry.Values[8].Delete);
+            Assert.True(oEntry.Values[10].Delete);
             Assert.True(oData.Entries[1].Delete);
             Assert.Equal(KEY + "\\Sub", oData.Entries[1].Address);
             Assert.False(oData.IsEnabled);
@@ -77,6 +79,8 @@ namespace WinDebloat.Tests
                 Assert.Equal(new byte[] { 1 }, oKey.GetValue("One"));
                 Assert.Equal(new[] { "A", "B" }, oKey.GetValue("Multi"));
                 Assert.Equal("AB", oKey.GetValue("Exp"));
+                Assert.Equal("\"C:\\Tools\\app.exe\" /min", oKey.GetValue("C:\\Tools\\app.exe"));
+                Assert.Equal(new string[0], oKey.GetValue("NoStrings"));
                 Assert.Null(oKey.GetValue("Gone"));
                 Assert.Null(oKey.OpenSubKey("Sub"));
             }
