@@ -778,7 +778,7 @@ namespace WinDebloat
                     if (!PipeListenerCancel && PipeListenerApp.IsConnected)
                     {
                         //Wait till a message came !!!
-                        sellazaParameters = PipeListenerApp.ReadFromPipe2();
+                        sellazaParameters = PipeListenerApp.ReadParametersFromPipe();
 
                         if (sellazaParameters != null)
                         {

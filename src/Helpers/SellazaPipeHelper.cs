@@ -522,7 +522,7 @@ namespace WinDebloat.Helpers
             }
         }
 
-        public SellazaPipeParameters ReadFromPipe2()
+        public SellazaPipeParameters ReadParametersFromPipe()
         {
             byte[] cbData = ReadFromPipe();
             // An empty or failed read gives null, not an empty parameter set.
