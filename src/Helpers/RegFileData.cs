@@ -879,7 +879,7 @@ namespace WinDebloat.Helpers
         {
             List<string> result = new List<string>();
             byte[] bytes = RegistryStringValueToBinary(sValue);
-            List<byte> String = new List<byte>();
+            List<byte> stringBytes = new List<byte>();
             var chNul = (byte)0;
             for (int i = 0, iLen = bytes.Length; i < iLen; i++)
             {
@@ -890,22 +890,22 @@ namespace WinDebloat.Helpers
                 // 41,00,00,00 the pair at offset 1 is skipped and the one at offset 2 ends "A".
                 if (((i % 2) == 0) && (b == chNul) && (n == chNul))
                 {
-                    string sResult = System.Text.Encoding.Unicode.GetString(String.ToArray());
+                    string sResult = System.Text.Encoding.Unicode.GetString(stringBytes.ToArray());
                     result.Add(sResult);
-                    String.Clear();
+                    stringBytes.Clear();
                     // Skips the second byte of the terminator.
                     i++;
                 }
                 else
                 {
-                    String.Add(b);
+                    stringBytes.Add(b);
                 }
             }
-            if (String.Count > 0)
+            if (stringBytes.Count > 0)
             {
-                string sResult = System.Text.Encoding.Unicode.GetString(String.ToArray());
+                string sResult = System.Text.Encoding.Unicode.GetString(stringBytes.ToArray());
                 result.Add(sResult);
-                String.Clear();
+                stringBytes.Clear();
             }    
             // A list normally ends in a double terminator, which yields one trailing empty string.
             // For 41,00,00,00,00,00 the loop gives "A" and "", and only "A" is kept. Only one
