@@ -548,10 +548,6 @@ namespace WinDebloat.Helpers
                 // Both directions must be non-null and connected; with a duplex pipe this checks
                 // the same stream twice.
                 bool bRet = (Input != null) && Input.IsConnected && (Output != null) && Output.IsConnected;
-                if (bRet)
-                {
-                    bRet = (Input != null) && Input.IsConnected && (Output != null) && Output.IsConnected;
-                }
                 return bRet;
             }
         }
