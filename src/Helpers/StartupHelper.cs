@@ -451,36 +451,27 @@ namespace WinDebloat.Helpers
                 // shortcuts, each under both hives; every key is read through both views.
                 for (int iIndex = 0; iIndex < 6; iIndex++)
                 {
-                    bool b32Bit = false;
                     bool bStartupFolder = false;
 
                     if (iIndex == 0)
                     {
                         sKeyName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
                         eRegistryHive = RegistryHive.CurrentUser;
-
-                        b32Bit = false;
                     }
                     else if (iIndex == 1)
                     {
                         sKeyName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run32";
                         eRegistryHive = RegistryHive.CurrentUser;
-
-                        b32Bit = true;
                     }
                     else if (iIndex == 2)
                     {
                         sKeyName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
                         eRegistryHive = RegistryHive.LocalMachine;
-
-                        b32Bit = false;
                     }
                     else if (iIndex == 3)
                     {
                         sKeyName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run32";
                         eRegistryHive = RegistryHive.LocalMachine;
-
-                        b32Bit = true;
                     } else if (iIndex == 4)
                     {
                         sKeyName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\StartupFolder";
